@@ -58,6 +58,8 @@ namespace AppServerClient
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -98,12 +100,9 @@ namespace AppServerClient
             }
             catch (TimeoutException tex)
             {
+                // The update may have run on the server, so it is not sent again.
                 InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                else
-                    return result;
+                throw new System.Runtime.InteropServices.COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -525,12 +524,9 @@ namespace AppServerClient
             }
             catch (TimeoutException tex)
             {
+                // The statement may have run on the server, so it is not sent again.
                 InicializaServer();
-                object[] lcIn = (object[])pDataIN;
-                object[] lcOut;
-                int ret = com.EjecutarSQL(lcIn, out lcOut, out pStError);
-                pDataOUT = lcOut;
-                return ret;
+                throw new System.Runtime.InteropServices.COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -541,13 +537,27 @@ namespace AppServerClient
         public void Dispose()
         {
             // WCF channel proxies implement IClientChannel. A faulted channel is aborted because
-            // Close on a faulted channel throws CommunicationObjectFaultedException.
+            // Close on a faulted channel throws CommunicationObjectFaultedException, and so is one
+            // whose Close fails.
             if (com != null)
             {
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((IClientChannel)com).Close();
+                {
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException comex)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException tex)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                }
             }
         }
 

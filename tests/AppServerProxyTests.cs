@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using Xunit;
 
@@ -47,6 +49,18 @@ namespace AppServerClient.Tests
             return newLog;
         }
 
+        /// <summary>
+        /// Logs in, then makes the server hold its replies past the channel's timeout, which is
+        /// shortened from the binding's minute so that the call times out after it has run.
+        /// </summary>
+        private void SlowReplies()
+        {
+            Login("ana");
+            host.Delay = TimeSpan.FromSeconds(1);
+            object channel = typeof(AppServerProxy).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromMilliseconds(300);
+        }
+
         [Fact]
         public void ProgramLogin_AcceptsUserAndRefusesMissingOne()
         {
@@ -88,6 +102,12 @@ namespace AppServerClient.Tests
             Assert.Equal(new object[] { "cambio" }, proxy.AS_ApplyUpdates("Clientes", new object[] { "cambio" }, 0, out errorCount, ref ownerData));
             Assert.Equal(0, errorCount);
             Assert.Same(DBNull.Value, proxy.AS_ApplyUpdates("Clientes", null, 0, out errorCount, ref ownerData));
+
+            // An update whose reply times out has run on the server, so it is not sent again.
+            SlowReplies();
+            COMException ex = Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("Clientes", new object[] { "tarde" }, 0, out errorCount, ref ownerData));
+            Assert.Equal("System.TimeoutException" + Inactividad, ex.Message);
+            Assert.Single(log.ToString().Split('\n'), line => line.StartsWith("AS_ApplyUpdates Clientes, [tarde]"));
         }
 
         [Fact]
@@ -138,6 +158,11 @@ namespace AppServerClient.Tests
             Assert.Equal(2, proxy.EjecutarSQL(new object[] { "select 1", 5 }, out dataOut, out error));
             Assert.Equal(new object[] { "select 1", 5 }, dataOut);
             Assert.Equal("", error);
+
+            SlowReplies();
+            COMException ex = Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "insert" }, out dataOut, out error));
+            Assert.Equal("System.TimeoutException" + Inactividad, ex.Message);
+            Assert.Single(log.ToString().Split('\n'), line => line.StartsWith("EjecutarSQL [insert]"));
         }
 
         [Fact]

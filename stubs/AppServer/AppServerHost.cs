@@ -45,6 +45,11 @@ namespace AppServer
         public int Port { get; private set; }
 
         /// <summary>
+        /// Holds each reply this long after its call has run, as a busy server does.
+        /// </summary>
+        public TimeSpan Delay { get; set; }
+
+        /// <summary>
         /// Stops listening and resets the open connections, as a server going down does.
         /// </summary>
         public void Stop()
@@ -113,6 +118,7 @@ namespace AppServer
                 {
                     byte[] data = Read(stream, ReadSize(stream));
                     Message reply = Dispatch(service, encoder.ReadMessage(new ArraySegment<byte>(data), buffers, encoder.ContentType));
+                    Thread.Sleep(Delay);
                     ArraySegment<byte> bytes = encoder.WriteMessage(reply, int.MaxValue, buffers);
                     stream.WriteByte(0x06);
                     WriteSize(stream, bytes.Count);
