@@ -1,14 +1,10 @@
 using System;
-using System.Security.Principal;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 
 namespace AppServerClient
 {
     using AppServerClient.ServiceReference;
     using KactusDiscovery;
-    using System;
-    using System.Runtime;
 
     /// <summary>
     /// COM clients create this class by the ProgId and GUID, so both must stay fixed once
