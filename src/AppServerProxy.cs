@@ -83,7 +83,7 @@ namespace AppServerClient
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException comex)
+            catch (CommunicationException)
             {
                 // The retry runs outside the try. If it fails a second time, the raw exception
                 // reaches the COM caller without being wrapped, and there is no further retry.
@@ -142,14 +142,14 @@ namespace AppServerClient
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException comex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object retObj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
                 Params = "";
                 return retObj;
             }
-            catch (TimeoutException tex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object retObj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
@@ -183,7 +183,7 @@ namespace AppServerClient
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException comex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, parameters);
@@ -208,7 +208,7 @@ namespace AppServerClient
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException comex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -233,7 +233,7 @@ namespace AppServerClient
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException comex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -258,7 +258,7 @@ namespace AppServerClient
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException comex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -509,7 +509,7 @@ namespace AppServerClient
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException comex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] lcIn = (object[])pDataIN;
@@ -545,11 +545,11 @@ namespace AppServerClient
                     {
                         ((IClientChannel)com).Close();
                     }
-                    catch (CommunicationException comex)
+                    catch (CommunicationException)
                     {
                         ((IClientChannel)com).Abort();
                     }
-                    catch (TimeoutException tex)
+                    catch (TimeoutException)
                     {
                         ((IClientChannel)com).Abort();
                     }
