@@ -121,7 +121,7 @@ namespace AppServerClient
             }
 
             object[] parameters;
-            if ((Params is object[]) && (!(Params is DBNull)))
+            if (Params is object[])
                 parameters = (object[])Params;
             else
             {
