@@ -449,8 +449,7 @@ namespace AppServerClient
             try
             {
                 object[] lcIn = (object[])pDataIN;
-                int ret = com.GenerarRMT(lcIn);
-                return ret;
+                return com.GenerarRMT(lcIn);
             }
             catch (FaultException fex)
             {
