@@ -19,7 +19,7 @@ namespace AppServerClient
     {
         private IAppServerService com;
         private object g_data_in, g_data_out;
-        private string g_Txterror, g_valueA, g_valueB;
+        private string g_Txterror, g_serverAddress, g_serviceName;
         /// <summary>
         /// Shown to the user after a timeout or dropped channel on the calls that do not reconnect.
         /// It is appended to the exception's type name so the caller can still tell the cause.
@@ -39,7 +39,7 @@ namespace AppServerClient
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -52,8 +52,8 @@ namespace AppServerClient
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_serverAddress = valueA;
+            g_serviceName = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;

@@ -10,12 +10,12 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// valueA is the server's base address, such as net.tcp://127.0.0.1:8733/, and valueB the
-        /// service's name on it, such as KNmCgrexWCF.
+        /// serverAddress is the server's base address, such as net.tcp://127.0.0.1:8733/, and
+        /// serviceName the service's name on it, such as KNmCgrexWCF.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string serverAddress, string serviceName)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(new Uri(new Uri(valueA), valueB)));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(new Uri(new Uri(serverAddress), serviceName)));
             Channel = factory.CreateChannel();
         }
 
